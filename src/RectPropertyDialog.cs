@@ -120,6 +120,13 @@ namespace LabVIEWXYScope
             AddLabel("Y2:", 290, y + 50);
             numEnvelopeY2 = CreateReadOnlyNumeric(-1000000000, 1000000000, (decimal)r.EnvelopeY2, 315, y + 47);
             numEnvelopeY2.DecimalPlaces = 3;
+            // 包络参数对所有角色可编辑，其余字段仍只有 Developer 可编辑
+            foreach (NumericUpDown envelopeBox in new[] { numEnvelopeX1, numEnvelopeX2, numEnvelopeY1, numEnvelopeY2 })
+            {
+                envelopeBox.Enabled = true;
+                envelopeBox.ReadOnly = false;
+                envelopeBox.BackColor = SystemColors.Window;
+            }
 
             y += 78;
             // 顶点标记
@@ -282,6 +289,10 @@ namespace LabVIEWXYScope
                 rect.EnvelopeX1 = (double)numEnvelopeX1.Value;
                 rect.EnvelopeX2 = (double)numEnvelopeX2.Value;
 
+                // Runs after every geometry edit and before the envelope points are taken, so
+                // containment and the repaint use the new corners, not the cached ones.
+                rect.InvalidateCache();
+
                 // 启用包络且主曲线至少有2个点时，根据包含的点生成基准点
                 if (enabled && parentControl != null)
                 {
@@ -304,9 +315,6 @@ namespace LabVIEWXYScope
                     }
                 }
 
-                // Runs after every edit, including the envelope points, so cached drawing data is
-                // rebuilt before the repaint.
-                rect.InvalidateCache();
                 if (parentControl != null)
                     parentControl.Invalidate();
             };
@@ -453,7 +461,7 @@ namespace LabVIEWXYScope
         /// as A,B,C,D, rotated about the center, then offset. Shear moves only A and B. Example:
         /// center (10,5), width 4, height 2, angle 0 gives A(8,4) B(12,4) C(12,6) D(8,6).
         /// </summary>
-        private static PointF[] GetCorners(EditableRectangle r)
+        internal static PointF[] GetCorners(EditableRectangle r)
         {
             if (r.CornerPoints != null && r.CornerPoints.Count == 4)
                 return r.CornerPoints.ToArray();
