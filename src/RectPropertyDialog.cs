@@ -96,9 +96,9 @@ namespace LabVIEWXYScope
             numAngle = CreateReadOnlyNumeric(-360, 360, (decimal)r.AngleDeg, 230, y);
             // 宽度/高度
             AddLabel("宽度:", 350, y);
-            numWidth = CreateReadOnlyNumeric(0.1m, 100000, (decimal)r.Width, 390, y);
+            numWidth = CreateReadOnlyNumeric(0.001m, 100000, (decimal)r.Width, 390, y);
             AddLabel("高度:", 475, y);
-            numHeight = CreateReadOnlyNumeric(0.1m, 100000, (decimal)r.Height, 515, y);
+            numHeight = CreateReadOnlyNumeric(0.001m, 100000, (decimal)r.Height, 515, y);
 
             y += 38;
             // 参数设置标题
@@ -218,17 +218,15 @@ namespace LabVIEWXYScope
                         new PointF((float)numCX.Value, (float)numCY.Value),
                         new PointF((float)numDX.Value, (float)numDY.Value)
                     };
-                    // Stored corners that are missing, or not exactly four, always count as
-                    // edited. The values shown then come from GetCorners, so OK saves them as
-                    // explicit corners. Any coordinate that moves more than 0.0001 also counts as
-                    // an edit.
-                    bool cornerEdited = rect.CornerPoints == null
-                        || rect.CornerPoints.Count != 4
-                        || rect.CornerPoints
-                            .Zip(newCorners, (oldPoint, newPoint) =>
-                                Math.Abs(oldPoint.X - newPoint.X) > 0.0001f
-                                    || Math.Abs(oldPoint.Y - newPoint.Y) > 0.0001f)
-                            .Any(changed => changed);
+                    // The boxes are compared with the corners they showed, stored or derived by
+                    // GetCorners, after the same decimal round trip, which keeps only seven
+                    // significant digits. Any coordinate that moves more than 0.0001 counts as an
+                    // edit.
+                    bool cornerEdited = corners
+                        .Zip(newCorners, (oldPoint, newPoint) =>
+                            Math.Abs((float)(decimal)oldPoint.X - newPoint.X) > 0.0001f
+                                || Math.Abs((float)(decimal)oldPoint.Y - newPoint.Y) > 0.0001f)
+                        .Any(changed => changed);
 
                     bool geometryScalarChanged = Math.Abs(rect.AngleDeg - (double)numAngle.Value) > 1e-9
                         || Math.Abs(rect.Width - (double)numWidth.Value) > 1e-9

@@ -104,6 +104,12 @@ namespace LabVIEWXYScope.Tests
         [Fact]
         public void DeveloperOkRebuildsGeometryFromCornersAndStoresRules()
         {
+            // 没有存下顶点、坐标过千时，只改角度也要生效
+            rect.CenterX = 1234.5678;
+            DoubleClick("Developer", Password, dialog => Field<NumericUpDown>(dialog, "numAngle").Value = 30);
+            Assert.Equal(30.0, rect.AngleDeg);
+            Assert.Null(rect.CornerPoints);
+
             DoubleClick("Developer", Password, dialog =>
             {
                 decimal[] typed = { 0, 0, 4, 0, 4, 2, 0, 2 };
@@ -122,6 +128,10 @@ namespace LabVIEWXYScope.Tests
             DoubleClick("Developer", Password, dialog => Field<NumericUpDown>(dialog, "numWidth").Value = 3);
             Assert.Null(rect.CornerPoints);
             Assert.Equal(3.0, rect.Width);
+
+            // 宽度不足 0.1 的顶点存下后，对话框仍能再打开
+            DoubleClick("Developer", Password, dialog => Field<NumericUpDown>(dialog, "numBX").Value = Field<NumericUpDown>(dialog, "numAX").Value + 0.05m);
+            Assert.Equal(new[] { "权限登录", "矩形属性设置 - RIO" }, DoubleClick("Developer", Password));
         }
 
         [Fact]
