@@ -257,12 +257,12 @@ namespace LabVIEWXYScope
                     rect.ArrowTop = chkTop.Checked;
                     rect.ArrowLeft = chkLeft.Checked;
 
-                    // Only Entry (index 0) counts as an entry arrow. Exit, NoEntry, NoExit and
+                    // Only Entry counts as an entry arrow. Exit, NoEntry, NoExit and
                     // Free all store false here.
-                    rect.ArrowBottomIsEntry = cmbBottomDir.SelectedIndex == 0;
-                    rect.ArrowRightIsEntry = cmbRightDir.SelectedIndex == 0;
-                    rect.ArrowTopIsEntry = cmbTopDir.SelectedIndex == 0;
-                    rect.ArrowLeftIsEntry = cmbLeftDir.SelectedIndex == 0;
+                    rect.ArrowBottomIsEntry = cmbBottomDir.SelectedIndex == (int)RioEdgeRule.Entry;
+                    rect.ArrowRightIsEntry = cmbRightDir.SelectedIndex == (int)RioEdgeRule.Entry;
+                    rect.ArrowTopIsEntry = cmbTopDir.SelectedIndex == (int)RioEdgeRule.Entry;
+                    rect.ArrowLeftIsEntry = cmbLeftDir.SelectedIndex == (int)RioEdgeRule.Entry;
                     // Casting the index relies on the combo items being listed in the same order
                     // as RioEdgeRule.
                     rect.ArrowBottomRule = (RioEdgeRule)cmbBottomDir.SelectedIndex;
